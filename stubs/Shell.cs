@@ -113,21 +113,16 @@ namespace NationalInstruments.Shell
 
 	public sealed class ApplicationInfo
 	{
-		public ApplicationInfo(string identifier, CodeReadiness codeReadiness)
-		{
-			Identifier = identifier;
-			CodeReadiness = codeReadiness;
-		}
+		public ApplicationInfo(string identifier) => Identifier = identifier;
 
 		public string Identifier { get; }
-		public CodeReadiness CodeReadiness { get; }
 	}
 
 	public abstract class StartupInfo
 	{
 		protected StartupInfo(CodeReadiness codeReadiness, string applicationIdentifier, ApplicationSplashScreen splashScreen = null)
 		{
-			ApplicationInfo = new ApplicationInfo(applicationIdentifier, codeReadiness);
+			ApplicationInfo = new ApplicationInfo(applicationIdentifier);
 			SplashScreen = splashScreen;
 		}
 
