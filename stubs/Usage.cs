@@ -53,7 +53,7 @@ namespace NationalInstruments.PackageManagement
 	{
 		public List<Package> Packages { get; } = new List<Package>();
 
-		public Task<IEnumerable<Package>> RetrieveAllInstalledPackagesAsync(CancellationToken cancellationToken) =>
+		public virtual Task<IEnumerable<Package>> RetrieveAllInstalledPackagesAsync(CancellationToken cancellationToken) =>
 			Task.FromResult<IEnumerable<Package>>(Packages.ToList());
 	}
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using NationalInstruments.Composition;
 using NationalInstruments.InstrumentFramework;
 using NationalInstruments.InstrumentFramework.Constants;
@@ -54,10 +56,13 @@ namespace NationalInstruments.InstrumentStudio.Tests
 			host.GetSharedExportedValue<PackageManagerWrapper>().Packages.Add(Package("Scope", "21.0", new[] { "yes" }, new[] { "yes" }));
 			string pinMap = Path.GetTempFileName();
 			GlobalPreferencesPinMapService.Instance.FilePath = pinMap;
-			string[] lines;
+			string[] lines, linesAfterFailure;
 			try
 			{
 				lines = Output.Capture(() => new SoftwareUsageTracker(host).StartTracking());
+				var failingHost = new CompositionHost();
+				failingHost.Register<PackageManagerWrapper>(new FailingPackageManager());
+				linesAfterFailure = Output.Capture(() => new SoftwareUsageTracker(failingHost).StartTracking());
 			}
 			finally
 			{
@@ -71,6 +76,7 @@ namespace NationalInstruments.InstrumentStudio.Tests
 				"IPXI_SOFTWARE_INFO UserVisible: (Scope;21.0)",
 			}, KeysAndData(lines, "LogMessage"));
 			Assert.Contains("Usage event: pin aware used", lines);
+			Assert.Contains("Usage event: pin aware used", linesAfterFailure);
 		}
 
 		[Fact]
@@ -133,6 +139,12 @@ namespace NationalInstruments.InstrumentStudio.Tests
 			if (userVisible != null)
 				package.Attributes["UserVisible"] = userVisible;
 			return package;
+		}
+
+		private class FailingPackageManager : PackageManagerWrapper
+		{
+			public override Task<IEnumerable<Package>> RetrieveAllInstalledPackagesAsync(CancellationToken cancellationToken) =>
+				Task.FromException<IEnumerable<Package>>(new IOException("Package store unavailable"));
 		}
 
 		private class Controller : ISystemModelContent

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using NationalInstruments.Composition;
+using NationalInstruments.Core;
 using NationalInstruments.InstrumentFramework;
 using NationalInstruments.PackageManagement;
 using NationalInstruments.UsageDataLogging;
@@ -47,7 +49,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
 		public override void StartTracking()
 		{
 			var packageManager = Host.GetSharedExportedValue<PackageManagerWrapper>();
-			RetrievePackages(packageManager);
+			RetrievePackages(packageManager).IgnoreAwait();
 
 			// track and log aware usage
 			TrackPinAwareUsageOnApplicationLaunch();
@@ -103,7 +105,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
 		/// asynchronously formats the data and 
 		/// logs it.
 		/// </summary>
-		private async void RetrievePackages(PackageManagerWrapper packageManager)
+		private async Task RetrievePackages(PackageManagerWrapper packageManager)
 		{
 			var allInstalledPackages =
 				await packageManager.RetrieveAllInstalledPackagesAsync(CancellationToken.None);
