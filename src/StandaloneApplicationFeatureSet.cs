@@ -316,8 +316,8 @@ namespace NationalInstruments.InstrumentStudio
 
 			var instruments = device.GetSupportedSoftFrontPanels();
 			if (instruments == null) { return; }
-			// First throws if the only supported panel is RFSigAn or the list is empty.
-			var firstInstrument = instruments.First(instrument => instrument != "NationalInstruments.InstrumentFramework.RFSigAn");
+			var firstInstrument = instruments.FirstOrDefault(instrument => instrument != "NationalInstruments.InstrumentFramework.RFSigAn");
+			if (firstInstrument == null) { return; }
 
 			await
 				ShellUtilities.CreateAndEditUnifiedTaskDocumentAsync(Host, firstInstrument, new[] {deviceAlias},

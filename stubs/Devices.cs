@@ -39,6 +39,8 @@ namespace NationalInstruments.InstrumentFramework
 			return _devices.ToList();
 		}
 
+		public void RemoveObserver(IUnifiedDeviceDiscoveryObserver observer) => _observers.Remove(observer);
+
 		public void AddDevices(params IDeviceDescriptor[] devices)
 		{
 			_devices.AddRange(devices);

@@ -46,7 +46,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
 			OnAddDevices(manager.AddObserver(this).ToList());
 		}
 
-		public void StopTracking() { }
+		public void StopTracking() => Host.GetSharedExportedValue<UnifiedDeviceManager>().RemoveObserver(this);
 
 		/// <inheritdoc />
 		public void OnAddDevices(IReadOnlyList<IDeviceDescriptor> addedDevices)
