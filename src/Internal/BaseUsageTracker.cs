@@ -50,7 +50,7 @@ namespace NationalInstruments.InstrumentStudio.Internal
 		{
 			// The formatter may split the data into several messages, and each one is logged with
 			// the same key and identifier.
-			UsageDataFormatter.FormatAndLogData(dataEnum, header, dataList =>LogDataWithMetaData(dataList, key, uniqueIdentifier, dataLogger));
+			UsageDataFormatter.FormatAndLogData(dataEnum, header, dataString =>LogDataWithMetaData(dataString, key, uniqueIdentifier, dataLogger));
 		}
 
 		private void LogDataWithMetaData(string dataString, string key, string uniqueIdentifier, IUsageDataLogging usageDataLogger)

@@ -109,13 +109,13 @@ namespace NationalInstruments.InstrumentStudio.Internal
 		{
 			var catalog = Host.GetSharedExportedValue<IDiscoveryCatalog>();
 
-			var collatedcontrollers = new List<Tuple<string, string>>();
+			var collatedControllers = new List<Tuple<string, string>>();
 			foreach (var controller in catalog.GetSystemControllers())
 			{
 				string serialNumber = ValidateControllerSerialNumber(controller.GetSerialNumber());
-				collatedcontrollers.Add(Tuple.Create(controller.GetModelName(), serialNumber));
+				collatedControllers.Add(Tuple.Create(controller.GetModelName(), serialNumber));
 			}
-			_logger.LogControllers(collatedcontrollers);
+			_logger.LogControllers(collatedControllers);
 		}
 	}
 }
