@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Composition;
@@ -75,19 +74,16 @@ namespace NationalInstruments.InstrumentStudio.Internal
 			IEnumerable<Package> allInstalledPackages,
 			string packageType)
 		{
-			var attribute = Enumerable.Empty<string>();
 			var list = new List<string>();
 			foreach (var package in allInstalledPackages)
 			{
-				// TryGetValue reassigns attribute on each package; the initial empty value is
-				// never read.
-				if (package.Attributes.TryGetValue(packageType, out attribute))
+				if (package.Attributes.TryGetValue(packageType, out var attribute))
 				{
-					foreach (var key in attribute)
+					foreach (var value in attribute)
 					{
 						// A package is counted once as soon as any value of the attribute is
 						// exactly "yes"; the match is case-sensitive.
-						if (key != @"yes")
+						if (value != @"yes")
 							continue;
 
 						var name = package.DisplayName;
